@@ -14,6 +14,15 @@ public class FramePacket
     public List<FrameTile> Tiles { get; set; } = new();
 }
 
+public class FrameTile
+{
+    public int X { get; set; }
+    public int Y { get; set; }
+    public int Width { get; set; }
+    public int Height { get; set; }
+    public byte[] Data { get; set; } = Array.Empty<byte>();   // JPEG
+}
+
 public class InputPacket
 {
     public InputKind Kind { get; set; }

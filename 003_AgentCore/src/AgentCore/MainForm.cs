@@ -1,0 +1,109 @@
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace CalnoVo.Agent;
+
+/// <summary>
+/// النافذة الرئيسية المشتركة: كل السلوك هنا،
+/// وكل إصدار يرتّب العناصر ويعطيها شكله في BuildUi.
+/// </summary>
+internal abstract class MainForm : Form
+{
+    private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
+    private const string NoId = "---";
+
+    protected internal readonly Label _lblHeader = new();
+    protected internal readonly Label _lblId = new() { Text = NoId };
+    protected internal readonly TextBox _txtLabel = new();
+    protected internal readonly Button _btnSave = new();
+    protected internal readonly CheckBox _chkStartup = new();
+    protected internal readonly Label _lblStatus = new();
+    protected internal readonly Button _btnEnd = new() { Enabled = false };
+    protected internal readonly Button _btnSendFile = new() { Enabled = false };
+    protected internal readonly Label _lblTransfer = new();
+    protected internal readonly Label _lblVersion = new();
+    protected internal readonly LinkLabel _lnkReset = new();
+    protected internal readonly LinkLabel _lnkLang = new();
+
+    private string _label = ReadSetting("label.txt") ?? "";
+
+    protected MainForm(bool startMinimized)
+    {
+        BuildUi();
+        _lblHeader.Text = Text;
+        _lblVersion.Text = "الإصدار " + AppVersionInfo.Current;
+        _lnkLang.Text = AgentLang.IsEn ? "عربي" : "English";
+        _txtLabel.Text = _label;
+        if (_label.Length == 0) _lblStatus.Text = $"اكتب {Edition.NameCaption} ثم اضغط «حفظ» للاتصال";
+        using (var run = Registry.CurrentUser.OpenSubKey(RunKey))
+            _chkStartup.Checked = run?.GetValue(Edition.AppName) != null;
+        UpdateSessionLook(false);
+        if (startMinimized) WindowState = FormWindowState.Minimized;
+
+        _btnSave.Click += (_, _) => SaveLabel();
+        _chkStartup.CheckedChanged += (_, _) => SetStartup(_chkStartup.Checked);
+        _lnkReset.LinkClicked += (_, _) => ResetProgram();
+        _lnkLang.LinkClicked += (_, _) =>
+        {
+            AgentLang.Switch(!AgentLang.IsEn);
+            _lnkLang.Text = AgentLang.IsEn ? "عربي" : "English";
+        };
+        AgentLang.Apply(this);
+    }
+
+    /// <summary>يرتّب الإصدار العناصر ويعطيها شكله.</summary>
+    protected abstract void BuildUi();
+
+    /// <summary>شكل النافذة أثناء جلسة التحكم وبعدها.</summary>
+    protected abstract void UpdateSessionLook(bool sessionActive);
+
+    // ---------- اسم المدرسة ----------
+    private void SaveLabel()
+    {
+        var name = _txtLabel.Text.Trim();
+        if (name.Length < 3)
+        {
+            _lblStatus.Text = $"اكتب {Edition.NameCaption} (3 أحرف على الأقل)";
+            return;
+        }
+        _label = name;
+        WriteSetting("label.txt", name);
+        _lblStatus.Text = $"تم حفظ {Edition.NameCaption} ✓";
+    }
+
+    // ---------- التشغيل مع ويندوز وإعادة الضبط ----------
+    private static void SetStartup(bool on)
+    {
+        using var run = Registry.CurrentUser.CreateSubKey(RunKey);
+        if (on) run.SetValue(Edition.AppName, $"\"{Application.ExecutablePath}\" --minimized");
+        else run.DeleteValue(Edition.AppName, false);
+    }
+
+    private void ResetProgram()
+    {
+        var question = $"سيتم حذف إعدادات البرنامج (رقم الجهاز و{Edition.NameCaption}) وإعادة تشغيله. هل تريد المتابعة؟";
+        if (MessageBox.Show(this, AgentLang.T(question), Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question,
+                MessageBoxDefaultButton.Button2, AgentLang.BoxOptions) != DialogResult.Yes) return;
+        WriteSetting("id.txt", null);
+        WriteSetting("label.txt", null);
+        Application.Restart();
+    }
+
+    // ---------- الإعدادات: ملف لكل قيمة بجانب lang.txt ----------
+    private static string SettingPath(string name) => Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Edition.AppName, name);
+
+    private static string? ReadSetting(string name)
+    {
+        try { return File.ReadAllText(SettingPath(name)).Trim(); }
+        catch { return null; }
+    }
+
+    private static void WriteSetting(string name, string? value)
+    {
+        var path = SettingPath(name);
+        if (value == null) { File.Delete(path); return; }
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, value);
+    }
+}
