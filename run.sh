@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # ./run.sh test   installs what it needs, builds, runs the tests
-# ./run.sh start  builds, then starts the agent window (on $DISPLAY, else on Xvfb)
+# ./run.sh start  builds, starts the server stand-in (stubs/CalnoVoServer, http://127.0.0.1:5080, its
+#                 data in ./data), then the agent window (on $DISPLAY, else on Xvfb)
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -11,6 +12,7 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y -qq $packages
 fi
 dotnet build -v q -nologo tests/CalnoVo.Agent.Tests
+dotnet build -v q -nologo stubs/CalnoVoServer
 
 case "${1:-}" in
 test)
@@ -24,6 +26,8 @@ start)
         export DISPLAY=:77
         Xvfb $DISPLAY -screen 0 1280x800x24 & sleep 1
     fi
+    Logging__LogLevel__Default=Warning dotnet stubs/CalnoVoServer/bin/Debug/net10.0/CalnoVoServer.dll --DataDir data &
+    server=$!; trap 'kill $server' EXIT
     mono 001_CalnoVoAgentSchool/src/CalnoVo.Agent.School/bin/Debug/net48/CalnoVo.Agent.School.exe
     ;;
 *)

@@ -8,10 +8,7 @@ namespace CalnoVo.Agent.Tests;
 
 public class SchoolFormTests
 {
-    public SchoolFormTests()
-    {
-        if (Directory.Exists(SettingsFolder)) Directory.Delete(SettingsFolder, true);
-    }
+    public SchoolFormTests() => ClearSettings();
 
     [Fact]
     public void Start_shows_title_version_language_link_and_no_id()
@@ -44,6 +41,19 @@ public class SchoolFormTests
         }
         using var again = Open();
         Assert.Equal("مدرسة النور", again._txtLabel.Text);
+    }
+
+    [Fact]
+    public void Unreachable_server_is_shown_and_tried_again_by_itself()
+    {
+        using var form = Open();
+        form._txtLabel.Text = "مدرسة النور";
+        form._btnSave.PerformClick();
+        WaitFor(() => form._lblStatus.Text == "غير متصل بالسيرفر - إعادة المحاولة بعد قليل...");
+        Assert.Equal("---", form._lblId.Text);
+
+        using var server = new StandIn();
+        WaitFor(() => form._lblStatus.Text == "متصل ✓");
     }
 
     [Fact]

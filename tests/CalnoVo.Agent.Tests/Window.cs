@@ -15,6 +15,23 @@ internal static class Window
     public static string SettingsFolder => Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Edition.AppName);
 
+    public static void ClearSettings()
+    {
+        if (Directory.Exists(SettingsFolder)) Directory.Delete(SettingsFolder, true);
+    }
+
+    /// <summary>Pumps the window's messages until done() or 20 s.</summary>
+    public static void WaitFor(Func<bool> done)
+    {
+        var until = DateTime.Now.AddSeconds(20);
+        while (!done() && DateTime.Now < until)
+        {
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+        Assert.True(done());
+    }
+
     public static SchoolForm Open()
     {
         var form = new SchoolForm(false);

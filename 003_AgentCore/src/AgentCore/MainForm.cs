@@ -1,4 +1,6 @@
+using System.Configuration;
 using System.Windows.Forms;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Win32;
 
 namespace CalnoVo.Agent;
@@ -11,6 +13,8 @@ internal abstract class MainForm : Form
 {
     private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
     private const string NoId = "---";
+    private static readonly string ServerUrl = ConfigurationManager.AppSettings["ServerUrl"];
+    private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(5);
 
     protected internal readonly Label _lblHeader = new();
     protected internal readonly Label _lblId = new() { Text = NoId };
@@ -25,6 +29,9 @@ internal abstract class MainForm : Form
     protected internal readonly LinkLabel _lnkReset = new();
     protected internal readonly LinkLabel _lnkLang = new();
 
+    private readonly HubConnection _hub = new HubConnectionBuilder().WithUrl(ServerUrl + "/hub").Build();
+    private Task? _connecting;
+    private string? _agentId = ReadSetting("id.txt");
     private string _label = ReadSetting("label.txt") ?? "";
 
     protected MainForm(bool startMinimized)
@@ -48,6 +55,14 @@ internal abstract class MainForm : Form
             AgentLang.Switch(!AgentLang.IsEn);
             _lnkLang.Text = AgentLang.IsEn ? "عربي" : "English";
         };
+        _hub.Closed += _ => { Ui(() => Connect(lost: true)); return Task.CompletedTask; };
+        Load += (_, _) =>
+        {
+            if (_label.Length == 0) return;
+            _lblStatus.Text = "جاري الاتصال بالسيرفر...";
+            Connect(lost: false);
+        };
+        Disposed += (_, _) => _ = _hub.DisposeAsync();
         AgentLang.Apply(this);
     }
 
@@ -69,6 +84,52 @@ internal abstract class MainForm : Form
         _label = name;
         WriteSetting("label.txt", name);
         _lblStatus.Text = $"تم حفظ {Edition.NameCaption} ✓";
+        if (_hub.State == HubConnectionState.Connected) _ = RegisterAsync();
+        else Connect(lost: false);
+    }
+
+    // ---------- السيرفر ----------
+    /// <summary>يتصل ويعيد المحاولة حتى ينجح؛ محاولة واحدة في كل وقت.</summary>
+    private void Connect(bool lost)
+    {
+        if (_connecting?.IsCompleted != false) _connecting = ConnectAsync(lost);
+    }
+
+    private async Task ConnectAsync(bool lost)
+    {
+        var waiting = lost ? "انقطع الاتصال... جاري إعادة الاتصال" : "غير متصل بالسيرفر - إعادة المحاولة بعد قليل...";
+        if (lost) _lblStatus.Text = waiting;
+        while (!IsDisposed)
+        {
+            try
+            {
+                await _hub.StartAsync();
+                await RegisterAsync();
+                return;
+            }
+            catch when (!IsDisposed) { _lblStatus.Text = waiting; }
+            await Task.Delay(RetryDelay);
+        }
+    }
+
+    private async Task RegisterAsync()
+    {
+        var id = await _hub.InvokeAsync<string?>("RegisterAgent", _agentId, Edition.Code, _label, AppVersionInfo.Current);
+        if (id == null)
+        {
+            _lblStatus.Text = "تعذر تسجيل الجهاز في السيرفر";
+            return;
+        }
+        _agentId = id;
+        WriteSetting("id.txt", id);
+        _lblId.Text = id;
+        _lblStatus.Text = "متصل ✓";
+    }
+
+    /// <summary>أحداث السيرفر تصل على خيط آخر: نفّذها على خيط الواجهة.</summary>
+    private void Ui(Action action)
+    {
+        if (IsHandleCreated && !IsDisposed) BeginInvoke(action);
     }
 
     // ---------- التشغيل مع ويندوز وإعادة الضبط ----------
