@@ -13,6 +13,8 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
 fi
 dotnet build -v q -nologo tests/CalnoVo.Agent.Tests
 dotnet build -v q -nologo stubs/CalnoVoServer
+gcc -shared -fPIC -o stubs/user32/libuser32.so stubs/user32/user32.c
+export LD_LIBRARY_PATH=$PWD/stubs/user32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 
 case "${1:-}" in
 test)

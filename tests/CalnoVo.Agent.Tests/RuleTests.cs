@@ -1,3 +1,4 @@
+using System.Drawing;
 using CalnoVo.Shared;
 using Xunit;
 
@@ -30,5 +31,24 @@ public class RuleTests
         Assert.False(AgentEditions.IsValid(""));
         Assert.True(MediaKinds.IsValid(MediaKinds.Audio));
         Assert.False(MediaKinds.IsValid(MediaKinds.ViewerCamera));
+    }
+
+    [Fact]
+    public void Tiles_key_frame_has_every_tile_later_frames_only_the_changed_ones()
+    {
+        var tiles = new ScreenTiles();
+        using var shot = new Bitmap(300, 200);
+
+        var first = tiles.Next(shot, keyFrame: false);
+        Assert.True(first.KeyFrame);
+        Assert.Equal(6, first.Tiles.Count);
+        Assert.Equal((256, 128, 44, 72), (first.Tiles[5].X, first.Tiles[5].Y, first.Tiles[5].Width, first.Tiles[5].Height));
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, first.Tiles[5].Data.Take(2));
+
+        Assert.Empty(tiles.Next(shot, keyFrame: false).Tiles);
+        shot.SetPixel(200, 150, Color.Red);
+        var changed = Assert.Single(tiles.Next(shot, keyFrame: false).Tiles);
+        Assert.Equal((128, 128), (changed.X, changed.Y));
+        Assert.Equal(6, tiles.Next(shot, keyFrame: true).Tiles.Count);
     }
 }

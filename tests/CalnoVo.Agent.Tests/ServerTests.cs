@@ -1,3 +1,6 @@
+using System.Drawing;
+using System.Windows.Forms;
+using CalnoVo.Agent.School;
 using Xunit;
 using static CalnoVo.Agent.Tests.Window;
 
@@ -18,13 +21,7 @@ public class ServerTests
     public void Saved_name_registers_shows_the_id_and_keeps_it()
     {
         string id;
-        using (var form = Open())
-        {
-            form._txtLabel.Text = "مدرسة الأمل";
-            form._btnSave.PerformClick();
-            WaitFor(() => form._lblStatus.Text == "متصل ✓");
-            id = form._lblId.Text;
-        }
+        using (var form = Connected()) id = form._lblId.Text;
         Assert.Matches("^[0-9]+$", id);
         var agent = _server.Agent(id);
         Assert.Equal("مدرسة الأمل", agent.GetProperty("label").GetString());
@@ -35,4 +32,82 @@ public class ServerTests
         WaitFor(() => restarted._lblStatus.Text == "متصل ✓");
         Assert.Equal(id, restarted._lblId.Text);
     }
+
+    [Fact]
+    public void Allowed_session_streams_the_screen_takes_input_and_the_helper_ends_it()
+    {
+        using var form = Connected();
+        var id = form._lblId.Text;
+        var screen = Screen.PrimaryScreen.Bounds;
+        var allTiles = (screen.Width + 127) / 128 * ((screen.Height + 127) / 128);
+
+        Assert.Contains("«Ahmed»", RequestSession(form, "Ahmed", allow: true));
+        Assert.Equal("● جلسة تحكم نشطة بواسطة: Ahmed", form._lblStatus.Text);
+        Assert.True(form._btnEnd.Enabled && form._btnSendFile.Enabled);
+        Assert.Equal(Color.White, form._btnEnd.ForeColor);
+        WaitFor(() => LastFrame(id) is { } frame && !frame.GetProperty("keyFrame").GetBoolean());
+        Assert.Equal(allTiles, Directory.GetFiles(Path.Combine(_server.DataDir, id, "tiles")).Length);
+        Assert.True(LastFrame(id)!.Value.GetProperty("tiles").GetInt32() < allTiles);
+
+        _server.Post($"/agents/{id}/keyframe");
+        WaitFor(() => LastFrame(id)!.Value.GetProperty("keyFrame").GetBoolean());
+        Assert.Equal(allTiles, LastFrame(id)!.Value.GetProperty("tiles").GetInt32());
+
+        _server.Post($"/agents/{id}/input", "{\"kind\":0,\"x\":0.5,\"y\":0.25}");
+        WaitFor(() => Cursor.Position == new Point((screen.Width - 1) / 2, (screen.Height - 1) / 4));
+
+        _server.Post($"/agents/{id}/end");
+        WaitFor(() => form._lblStatus.Text == "متصل ✓");
+        Assert.False(form._btnEnd.Enabled);
+        Assert.Equal(Color.DimGray, form._btnEnd.ForeColor);
+    }
+
+    [Fact]
+    public void Denied_request_starts_nothing_and_the_end_button_ends_an_allowed_one()
+    {
+        using var form = Connected();
+        var id = form._lblId.Text;
+
+        RequestSession(form, "Ahmed", allow: false);
+        WaitFor(() => _server.Agent(id).GetProperty("session").GetString() == "denied");
+        Assert.Equal("متصل ✓", form._lblStatus.Text);
+        Assert.False(form._btnEnd.Enabled);
+        Assert.Null(LastFrame(id));
+
+        RequestSession(form, "Sara", allow: true);
+        form._btnEnd.PerformClick();
+        Assert.Equal("متصل ✓", form._lblStatus.Text);
+        Assert.False(form._btnSendFile.Enabled);
+        WaitFor(() => _server.Agent(id).GetProperty("session").GetString() == "ended");
+    }
+
+    private SchoolForm Connected()
+    {
+        var form = Open();
+        form._txtLabel.Text = "مدرسة الأمل";
+        form._btnSave.PerformClick();
+        WaitFor(() => form._lblStatus.Text == "متصل ✓");
+        return form;
+    }
+
+    /// <summary>The helper asks; the real ApproveForm is answered by its own button. Returns its question.</summary>
+    private string RequestSession(SchoolForm form, string viewer, bool allow)
+    {
+        var question = "";
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) =>
+        {
+            if (Application.OpenForms.OfType<ApproveForm>().FirstOrDefault() is not { } approve) return;
+            timer.Dispose();
+            question = approve.Controls.OfType<Label>().Single().Text;
+            approve.Controls.OfType<Button>().Single(b => b.DialogResult == (allow ? DialogResult.Yes : DialogResult.No)).PerformClick();
+        };
+        timer.Start();
+        _server.Post($"/agents/{form._lblId.Text}/session?viewer={viewer}");
+        WaitFor(() => question != "" && (!allow || form._btnEnd.Enabled));
+        return question;
+    }
+
+    private System.Text.Json.JsonElement? LastFrame(string id) =>
+        _server.Agent(id).GetProperty("lastFrame") is { ValueKind: System.Text.Json.JsonValueKind.Object } frame ? frame : null;
 }

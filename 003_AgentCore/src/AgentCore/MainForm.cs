@@ -1,5 +1,6 @@
 using System.Configuration;
 using System.Windows.Forms;
+using CalnoVo.Shared;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Win32;
 
@@ -15,6 +16,7 @@ internal abstract class MainForm : Form
     private const string NoId = "---";
     private static readonly string ServerUrl = ConfigurationManager.AppSettings["ServerUrl"];
     private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(5);
+    private static readonly TimeSpan AckTimeout = TimeSpan.FromSeconds(2);
 
     protected internal readonly Label _lblHeader = new();
     protected internal readonly Label _lblId = new() { Text = NoId };
@@ -31,6 +33,10 @@ internal abstract class MainForm : Form
 
     private readonly HubConnection _hub = new HubConnectionBuilder().WithUrl(ServerUrl + "/hub").Build();
     private Task? _connecting;
+    private readonly ScreenTiles _tiles = new();
+    private CancellationTokenSource? _session;
+    private TaskCompletionSource<bool>? _frameAck;
+    private volatile bool _keyFrame;
     private string? _agentId = ReadSetting("id.txt");
     private string _label = ReadSetting("label.txt") ?? "";
 
@@ -55,7 +61,21 @@ internal abstract class MainForm : Form
             AgentLang.Switch(!AgentLang.IsEn);
             _lnkLang.Text = AgentLang.IsEn ? "عربي" : "English";
         };
-        _hub.Closed += _ => { Ui(() => Connect(lost: true)); return Task.CompletedTask; };
+        _btnEnd.Click += (_, _) =>
+        {
+            SetSession(null);
+            _ = _hub.InvokeAsync("EndSession");
+        };
+        _hub.On<string>(ClientEvents.SessionRequested, viewer => Ui(() => _ = AskSessionAsync(viewer)));
+        _hub.On(ClientEvents.FrameAck, () => _frameAck?.TrySetResult(true));
+        _hub.On(ClientEvents.RequestKeyFrame, () => _keyFrame = true);
+        _hub.On<InputPacket>(ClientEvents.Input, input => Ui(() => RemoteInput.Apply(input)));
+        _hub.On(ClientEvents.SessionEnded, () => Ui(() => SetSession(null)));
+        _hub.Closed += _ =>
+        {
+            Ui(() => { SetSession(null); Connect(lost: true); });
+            return Task.CompletedTask;
+        };
         Load += (_, _) =>
         {
             if (_label.Length == 0) return;
@@ -124,6 +144,42 @@ internal abstract class MainForm : Form
         WriteSetting("id.txt", id);
         _lblId.Text = id;
         _lblStatus.Text = "متصل ✓";
+    }
+
+    // ---------- جلسة التحكم ----------
+    private async Task AskSessionAsync(string viewer)
+    {
+        bool allowed;
+        using (var approve = new ApproveForm(viewer)) allowed = approve.ShowDialog(this) == DialogResult.Yes;
+        await _hub.InvokeAsync("AnswerSession", allowed);
+        if (allowed) SetSession(viewer);
+    }
+
+    /// <summary>يبدأ الجلسة باسم المساعد، أو ينهيها (null) ويرجع الشكل العادي.</summary>
+    private void SetSession(string? viewer)
+    {
+        _session?.Cancel();
+        _session = viewer == null ? null : new CancellationTokenSource();
+        _btnEnd.Enabled = _btnSendFile.Enabled = viewer != null;
+        UpdateSessionLook(viewer != null);
+        _lblStatus.Text = viewer == null ? "متصل ✓" : $"● جلسة تحكم نشطة بواسطة: {viewer}";
+        if (_session != null) _ = StreamAsync(_session.Token);
+    }
+
+    /// <summary>يرسل الشاشة إطاراً بعد إطار: الإطار التالي بعد FrameAck أو بعد مهلة قصيرة.</summary>
+    private async Task StreamAsync(CancellationToken stop)
+    {
+        _keyFrame = true;
+        while (!stop.IsCancellationRequested)
+        {
+            var keyFrame = _keyFrame;
+            _keyFrame = false;
+            var frame = await Task.Run(() => _tiles.Capture(keyFrame));
+            _frameAck = new TaskCompletionSource<bool>();
+            try { await _hub.InvokeAsync("SendFrame", frame, stop); }
+            catch { return; }   // انتهت الجلسة أو انقطع الاتصال
+            await Task.WhenAny(_frameAck.Task, Task.Delay(AckTimeout, stop));
+        }
     }
 
     /// <summary>أحداث السيرفر تصل على خيط آخر: نفّذها على خيط الواجهة.</summary>
