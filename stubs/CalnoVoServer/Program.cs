@@ -2,6 +2,7 @@
 // relay that commands other machines; this one keeps its agents in memory, serves the agent's hub
 // contract at /hub, plays the helper through plain HTTP on loopback, and writes what it receives
 // (the last tiles, uploaded files) under its data folder (setting DataDir, default ./data).
+//   POST /files/{id}?name=NAME             the agent sends a file (the body)
 //   GET  /agents                          every agent and what it sent
 //   POST /agents/{id}/session?viewer=NAME  a helper asks for a session
 //   POST /agents/{id}/input               an InputPacket as JSON
@@ -14,6 +15,7 @@ using Microsoft.AspNetCore.SignalR;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+builder.WebHost.ConfigureKestrel(o => o.Limits.MaxRequestBodySize = TransferLimits.MaxFileSize);
 builder.Services.AddSignalR(o => o.MaximumReceiveMessageSize = 64 * 1024 * 1024);
 var app = builder.Build();
 Store.DataDir = Path.GetFullPath(app.Configuration["DataDir"] ?? "data");
@@ -40,6 +42,15 @@ app.MapPost("/agents/{id}/end", (string id) =>
     if (Store.Agents.TryGetValue(id, out var agent)) agent.Session = "ended";
     return Tell(id, ClientEvents.SessionEnded);
 });
+app.MapPost("/files/{id}", async (string id, string name, HttpRequest request) =>
+{
+    if (!Store.Agents.TryGetValue(id, out var agent)) return Results.NotFound();
+    var files = Directory.CreateDirectory(Path.Combine(Store.DataDir, id, "files"));
+    await using (var file = File.Create(Path.Combine(files.FullName, Path.GetFileName(name))))
+        await request.Body.CopyToAsync(file);
+    agent.Files.Enqueue(name);
+    return Results.Ok();
+});
 app.Run();
 
 static class Store
@@ -57,6 +68,7 @@ class Agent
     public string Session { get; set; } = "none";
     public int FramesReceived { get; set; }
     public FrameInfo? LastFrame { get; set; }
+    public ConcurrentQueue<string> Files { get; } = new();
     [JsonIgnore] public string? ConnectionId { get; set; }
 }
 

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 using CalnoVo.Agent.School;
+using CalnoVo.Shared;
 using Xunit;
 using static CalnoVo.Agent.Tests.Window;
 
@@ -79,6 +80,28 @@ public class ServerTests
         Assert.Equal("متصل ✓", form._lblStatus.Text);
         Assert.False(form._btnSendFile.Enabled);
         WaitFor(() => _server.Agent(id).GetProperty("session").GetString() == "ended");
+    }
+
+    [Fact]
+    public void Files_are_uploaded_byte_for_byte_and_one_over_the_limit_is_refused()
+    {
+        using var form = Connected();
+        var id = form._lblId.Text;
+        var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        var small = Path.Combine(folder, "تقرير 1.bin");
+        File.WriteAllBytes(small, Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
+        var big = Path.Combine(folder, "big.iso");
+        using (var sparse = File.Create(big)) sparse.SetLength(TransferLimits.MaxFileSize + 1);
+        var texts = new List<string>();
+        form._lblTransfer.TextChanged += (_, _) => texts.Add(form._lblTransfer.Text);
+
+        var sending = form.SendFilesAsync(new[] { big, small });
+        WaitFor(() => sending.IsCompleted);
+        Assert.Contains("(1/2) «big.iso» أكبر من الحد المسموح (95 ميجا)", texts);
+        Assert.Contains("(2/2) تم إرسال: تقرير 1.bin", texts);
+        Assert.Equal("تم إرسال 1 من 2 ملفات", form._lblTransfer.Text);
+        Assert.Equal(File.ReadAllBytes(small), File.ReadAllBytes(Path.Combine(_server.DataDir, id, "files", "تقرير 1.bin")));
+        Assert.Equal(new[] { "تقرير 1.bin" }, _server.Agent(id).GetProperty("files").EnumerateArray().Select(f => f.GetString()));
     }
 
     private SchoolForm Connected()

@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Net.Http;
 using System.Windows.Forms;
 using CalnoVo.Shared;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -17,6 +18,7 @@ internal abstract class MainForm : Form
     private static readonly string ServerUrl = ConfigurationManager.AppSettings["ServerUrl"];
     private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(5);
     private static readonly TimeSpan AckTimeout = TimeSpan.FromSeconds(2);
+    private static readonly HttpClient Http = new();
 
     protected internal readonly Label _lblHeader = new();
     protected internal readonly Label _lblId = new() { Text = NoId };
@@ -65,6 +67,11 @@ internal abstract class MainForm : Form
         {
             SetSession(null);
             _ = _hub.InvokeAsync("EndSession");
+        };
+        _btnSendFile.Click += (_, _) =>
+        {
+            using var pick = new OpenFileDialog { Multiselect = true, Title = AgentLang.T("اختر الملفات لإرسالها للدعم الفني") };
+            if (pick.ShowDialog(this) == DialogResult.OK) _ = SendFilesAsync(pick.FileNames);
         };
         _hub.On<string>(ClientEvents.SessionRequested, viewer => Ui(() => _ = AskSessionAsync(viewer)));
         _hub.On(ClientEvents.FrameAck, () => _frameAck?.TrySetResult(true));
@@ -180,6 +187,33 @@ internal abstract class MainForm : Form
             catch { return; }   // انتهت الجلسة أو انقطع الاتصال
             await Task.WhenAny(_frameAck.Task, Task.Delay(AckTimeout, stop));
         }
+    }
+
+    // ---------- إرسال الملفات للمساعد ----------
+    internal async Task SendFilesAsync(string[] files)
+    {
+        int sent = 0;
+        for (int i = 0; i < files.Length; i++)
+        {
+            var name = Path.GetFileName(files[i]);
+            var prefix = files.Length > 1 ? $"({i + 1}/{files.Length}) " : "";
+            if (new FileInfo(files[i]).Length > TransferLimits.MaxFileSize)
+            {
+                _lblTransfer.Text = $"{prefix}«{name}» أكبر من الحد المسموح (95 ميجا)";
+                continue;
+            }
+            _lblTransfer.Text = $"{prefix}جاري إرسال: {name}";
+            try
+            {
+                using var body = new StreamContent(File.OpenRead(files[i]));
+                var url = $"{ServerUrl}/files/{_agentId}?name={Uri.EscapeDataString(name)}";
+                (await Http.PostAsync(url, body)).EnsureSuccessStatusCode();
+                _lblTransfer.Text = $"{prefix}تم إرسال: {name}";
+                sent++;
+            }
+            catch (Exception ex) { _lblTransfer.Text = $"{prefix}تعذر إرسال «{name}»: {ex.Message}"; }
+        }
+        if (files.Length > 1) _lblTransfer.Text = $"تم إرسال {sent} من {files.Length} ملفات";
     }
 
     /// <summary>أحداث السيرفر تصل على خيط آخر: نفّذها على خيط الواجهة.</summary>
