@@ -207,7 +207,8 @@ internal abstract class MainForm : Form
             {
                 using var body = new StreamContent(File.OpenRead(files[i]));
                 var url = $"{ServerUrl}/files/{_agentId}?name={Uri.EscapeDataString(name)}";
-                (await Http.PostAsync(url, body)).EnsureSuccessStatusCode();
+                using var response = await Http.PostAsync(url, body);
+                response.EnsureSuccessStatusCode();
                 _lblTransfer.Text = $"{prefix}تم إرسال: {name}";
                 sent++;
             }
