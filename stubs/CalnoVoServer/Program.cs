@@ -2,12 +2,12 @@
 // relay that commands other machines; this one keeps its agents in memory, serves the agent's hub
 // contract at /hub, plays the helper through plain HTTP on loopback, and writes what it receives
 // (the last tiles, uploaded files) under its data folder (setting DataDir, default ./data).
-//   POST /files/{id}?name=NAME             the agent sends a file (the body)
 //   GET  /agents                          every agent and what it sent
 //   POST /agents/{id}/session?viewer=NAME  a helper asks for a session
 //   POST /agents/{id}/input               an InputPacket as JSON
 //   POST /agents/{id}/keyframe            asks for a full frame
 //   POST /agents/{id}/end                 the helper ends the session
+//   POST /files/{id}?name=NAME            the agent sends a file (the body)
 using System.Collections.Concurrent;
 using System.Text.Json.Serialization;
 using CalnoVo.Shared;

@@ -40,7 +40,8 @@ public class ServerTests
         using var form = Connected();
         var id = form._lblId.Text;
         var screen = Screen.PrimaryScreen.Bounds;
-        var allTiles = (screen.Width + 127) / 128 * ((screen.Height + 127) / 128);
+        const int size = ScreenTiles.TileSize;
+        var allTiles = (screen.Width + size - 1) / size * ((screen.Height + size - 1) / size);
 
         Assert.Contains("«Ahmed»", RequestSession(form, "Ahmed", allow: true));
         Assert.Equal("● جلسة تحكم نشطة بواسطة: Ahmed", form._lblStatus.Text);
