@@ -69,8 +69,11 @@ public class ServerTests
     {
         using var form = Connected();
         var id = form._lblId.Text;
+        Cursor.Position = Point.Empty;
+        _server.Post($"/agents/{id}/input", "{\"kind\":0,\"x\":0.5,\"y\":0.5}");
 
-        RequestSession(form, "Ahmed", allow: false);
+        RequestSession(form, "Ahmed", allow: false);   // reaches the agent after the input
+        Assert.Equal(Point.Empty, Cursor.Position);
         WaitFor(() => _server.Agent(id).GetProperty("session").GetString() == "denied");
         Assert.Equal("متصل ✓", form._lblStatus.Text);
         Assert.False(form._btnEnd.Enabled);

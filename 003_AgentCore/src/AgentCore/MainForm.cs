@@ -76,7 +76,8 @@ internal abstract class MainForm : Form
         _hub.On<string>(ClientEvents.SessionRequested, viewer => Ui(() => _ = AskSessionAsync(viewer)));
         _hub.On(ClientEvents.FrameAck, () => _frameAck?.TrySetResult(true));
         _hub.On(ClientEvents.RequestKeyFrame, () => _keyFrame = true);
-        _hub.On<InputPacket>(ClientEvents.Input, input => Ui(() => RemoteInput.Apply(input)));
+        // الإدخال يُنفَّذ فقط أثناء جلسة وافق عليها المستخدم
+        _hub.On<InputPacket>(ClientEvents.Input, input => Ui(() => { if (_session != null) RemoteInput.Apply(input); }));
         _hub.On(ClientEvents.SessionEnded, () => Ui(() => SetSession(null)));
         _hub.Closed += _ =>
         {
@@ -181,10 +182,13 @@ internal abstract class MainForm : Form
         {
             var keyFrame = _keyFrame;
             _keyFrame = false;
-            var frame = await Task.Run(() => _tiles.Capture(keyFrame));
+            FramePacket? frame = null;
+            try { frame = await Task.Run(() => _tiles.Capture(keyFrame)); }
+            catch { _keyFrame |= keyFrame; }   // شاشة القفل مثلاً: أعد المحاولة بعد المهلة
             _frameAck = new TaskCompletionSource<bool>();
-            try { await _hub.InvokeAsync("SendFrame", frame, stop); }
-            catch { return; }   // انتهت الجلسة أو انقطع الاتصال
+            if (frame != null)
+                try { await _hub.InvokeAsync("SendFrame", frame, stop); }
+                catch { return; }   // انتهت الجلسة أو انقطع الاتصال
             await Task.WhenAny(_frameAck.Task, Task.Delay(AckTimeout, stop));
         }
     }
