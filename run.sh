@@ -30,7 +30,7 @@ start)
     fi
     Logging__LogLevel__Default=Warning dotnet stubs/CalnoVoServer/bin/Debug/net10.0/CalnoVoServer.dll --DataDir data &
     server=$!; trap 'kill $server' EXIT
-    mono 001_CalnoVoAgentSchool/src/CalnoVo.Agent.School/bin/Debug/net48/CalnoVo.Agent.School.exe
+    mono src/CalnoVo.Agent.School/bin/Debug/net48/CalnoVo.Agent.School.exe
     ;;
 *)
     echo "usage: ./run.sh test|start" >&2; exit 2
