@@ -35,9 +35,11 @@ public class SchoolFormTests
             Assert.Equal("اكتب اسم المدرسة (3 أحرف على الأقل)", form._lblStatus.Text);
             Assert.False(File.Exists(Path.Combine(SettingsFolder, "label.txt")));
 
+            var texts = new List<string>();   // with no server the connect that follows may fail at once
+            form._lblStatus.TextChanged += (_, _) => texts.Add(form._lblStatus.Text);
             form._txtLabel.Text = "  مدرسة النور ";
             form._btnSave.PerformClick();
-            Assert.Equal("تم حفظ اسم المدرسة ✓", form._lblStatus.Text);
+            Assert.Equal("تم حفظ اسم المدرسة ✓", texts[0]);
         }
         using var again = Open();
         Assert.Equal("مدرسة النور", again._txtLabel.Text);
