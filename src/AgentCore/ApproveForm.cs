@@ -15,7 +15,7 @@ internal sealed class ApproveForm : Form
         Text = "طلب دخول - المساعدة عن بعد";
         if (AppIcon.Value != null) Icon = AppIcon.Value;
         RightToLeft = RightToLeft.Yes;
-        this.RightToLeftLayout = true;
+        RightToLeftLayout = true;
         FormBorderStyle = FormBorderStyle.FixedDialog;
         MaximizeBox = MinimizeBox = false;
         StartPosition = FormStartPosition.CenterScreen;
